@@ -1,6 +1,6 @@
 using SolrNet;
 using SolrNet.Impl;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using VELTARIX.OPEN.SearchServices.Interfaces;
 
 namespace VELTARIX.OPEN.SearchServices.DataContext

@@ -6,7 +6,6 @@ using System.Text;
 using log4net;
 using VELTARIX.OPEN.Contracts.Datacontracts;
 using VELTARIX.OPEN.Contracts.Datacontracts.CallResults;
-using VELTARIX.OPEN.Contracts.Datacontracts.OpenContent;
 using VELTARIX.OPEN.Contracts.Exceptions;
 using VELTARIX.OPEN.SearchServices.DataContext;
 using VELTARIX.OPEN.SearchServices.Interfaces;
