@@ -17,7 +17,10 @@ namespace VELTARIX.OPEN.SearchServices.Tests
         {
             Load(Record("1", "Clay", location: "North Branch", subjects: "Potter"),
                 Record("2", "Harry Potter and the Chamber of Secrets"),
-                Record("3", "A History of Tea", location: "East Branch"));
+                Record("3", "A History of Tea", location: "East Branch"),
+                Record("4", "Harbor"),
+                Record("5", "Tales", subjects: "Harbor lights"),
+                Record("6", "You Cannot Stop Me"));
 
             var result = Search.GetSpecified(new SearchOptionDto { Query = new QuickQueryDto { QueryString = "harry potter" } }, new List<string>());
 
@@ -28,6 +31,8 @@ namespace VELTARIX.OPEN.SearchServices.Tests
             Assert.Contains("Subjects: <b>Potter</b>", result.ServiceResult[1].Highlights);
             var locations = result.Facets.Single(f => f.HeaderName == "Location").SubFacets;
             Assert.Equal(new[] { "Main Library 1", "North Branch 1" }, locations.Select(s => s.Name + " " + s.Count));
+            Assert.Equal(new[] { "5", "4" }, Ids(Search.GetSpecified(new SearchOptionDto { Query = new QuickQueryDto { QueryString = "harbor lights" } }, new List<string>()).ServiceResult));
+            Assert.Equal(new[] { "6" }, Find(new QuickQueryDto { QueryString = "cannot stop" }));
         }
 
         [Fact]
@@ -56,8 +61,8 @@ namespace VELTARIX.OPEN.SearchServices.Tests
         [Fact]
         public void AdvancedSearch_JoinsLinesOfOneField_AndDropsTheOperatorOfTheFirstLineGiven()
         {
-            Load(Record("1", "Harry Potter and the Chamber of Secrets"),
-                Record("2", "Harry Potter and the Goblet of Fire"),
+            Load(Record("1", "Harry Potter and the Chamber of Secrets", subjects: "Snakes"),
+                Record("2", "Harry Potter and the Goblet of Fire", subjects: "Dragons"),
                 Record("3", "Harriet the Spy"));
 
             var joined = new AdvancedQueryDto
@@ -69,9 +74,16 @@ namespace VELTARIX.OPEN.SearchServices.Tests
             {
                 AdvancedQuery2 = new AdvancedQueryLineDto { Query = "spy", SearchField = SearchField.Title, SearchOperator = "AND" }
             };
+            var lastLinesOfOtherField = new AdvancedQueryDto
+            {
+                AdvancedQuery1 = new AdvancedQueryLineDto { Query = "harry harriet", SearchField = SearchField.Title },
+                AdvancedQuery2 = new AdvancedQueryLineDto { Query = "snakes", SearchField = SearchField.Subjects, SearchOperator = "NOT" },
+                AdvancedQuery3 = new AdvancedQueryLineDto { Query = "dragons", SearchField = SearchField.Subjects, SearchOperator = "NOT" }
+            };
 
             Assert.Equal(new[] { "2" }, Find(joined));
             Assert.Equal(new[] { "3" }, Find(secondLineFirst));
+            Assert.Equal(new[] { "3" }, Find(lastLinesOfOtherField));
         }
 
         [Fact]

@@ -11,27 +11,28 @@ namespace VELTARIX.OPEN.SearchServices.DataContext
     public static class SolrDatacontextFactory<T> where T :ISolrDocument, new()
     {
         private static ISolrOperations<T> _solrOperations;
+        private static readonly object _initialisationLock = new object();
         /// <summary>
         /// Only the first call's solrCoreUrl is used; later calls get the cached operations
         /// whatever URL they pass.
         /// </summary>
         public static ISolrOperations<T> GetDataContext(string solrCoreUrl)
         {
-          
-            // The null check is not locked, so two threads on the first call can both run the
-            // initialisation.
-            if (_solrOperations == null)
+            lock (_initialisationLock)
             {
-                Startup.Init<T>(new SolrConnection(solrCoreUrl)
+                if (_solrOperations == null)
                 {
-                    Timeout = 60000
-                });
+                    Startup.Init<T>(new SolrConnection(solrCoreUrl)
+                    {
+                        Timeout = 60000
+                    });
 
-                _solrOperations = ServiceLocator.Current.GetInstance<ISolrOperations<T>>();
-               
+                    _solrOperations = ServiceLocator.Current.GetInstance<ISolrOperations<T>>();
+
+                }
+
+                return _solrOperations;
             }
-
-            return _solrOperations;
         }
     }
 }

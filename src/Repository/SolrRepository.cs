@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using log4net;
 using VELTARIX.OPEN.Contracts.Datacontracts;
 using VELTARIX.OPEN.Contracts.Datacontracts.CallResults;
@@ -335,7 +336,7 @@ namespace VELTARIX.OPEN.SearchServices.Repository
                 var request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = "POST";
 
-                var response = (HttpWebResponse)request.GetResponse();
+                using var response = (HttpWebResponse)request.GetResponse();
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
@@ -366,7 +367,7 @@ namespace VELTARIX.OPEN.SearchServices.Repository
                 var request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = "POST";
 
-                var response = (HttpWebResponse)request.GetResponse();
+                using var response = (HttpWebResponse)request.GetResponse();
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
@@ -504,6 +505,11 @@ namespace VELTARIX.OPEN.SearchServices.Repository
                             currentsearchfielddata + " " + ((AdvancedQueryDto)searchOption.Query).AdvancedQuery3.SearchOperator + " " +
                             ((AdvancedQueryDto)searchOption.Query).AdvancedQuery3.Query);
                     }
+                    else if (dismaxqueries.ContainsKey(((AdvancedQueryDto)searchOption.Query).AdvancedQuery3.SearchOperator + " " + ((AdvancedQueryDto)searchOption.Query).AdvancedQuery3.SearchField))
+                    {
+                        dismaxqueries[((AdvancedQueryDto)searchOption.Query).AdvancedQuery3.SearchOperator + " " + ((AdvancedQueryDto)searchOption.Query).AdvancedQuery3.SearchField] +=
+                            (((AdvancedQueryDto)searchOption.Query).AdvancedQuery3.SearchOperator == "AND" ? " AND " : " OR ") + ((AdvancedQueryDto)searchOption.Query).AdvancedQuery3.Query;
+                    }
                     else
                     {
                         dismaxqueries.Add(((AdvancedQueryDto)searchOption.Query).AdvancedQuery3.SearchOperator + " " +
@@ -580,7 +586,7 @@ namespace VELTARIX.OPEN.SearchServices.Repository
                         subjectSearchTerms.Add(dismaxquery.Value);
                     }
                 }
-                if (query.Trim().StartsWith("AND") || query.Trim().StartsWith("NOT"))
+                if (query.Trim().StartsWith("AND"))
                 {
                     //need to snip 'AND ' from begining
                     query = query.Trim().Substring(3);
@@ -619,7 +625,7 @@ namespace VELTARIX.OPEN.SearchServices.Repository
 
         private string GetSearchTermsWithoutMinus(string query)
         {
-            var tmpQry = query.ToUpper().Replace("AND ", "+").Replace("NOT ", "-").Replace("OR ", "");
+            var tmpQry = Regex.Replace(Regex.Replace(Regex.Replace(query.ToUpper(), @"\bAND ", "+"), @"\bNOT ", "-"), @"\bOR ", "");
             var qrybt = tmpQry.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
             return string.Join(" ", qrybt.Where(s => !s.Contains("-")).ToList());
@@ -628,7 +634,7 @@ namespace VELTARIX.OPEN.SearchServices.Repository
         private string GetSearchTermsWithAnd(string query)
         {
             var newqry = new List<string>();
-            var tmpQry = query.ToUpper().Replace("AND ", "+").Replace("NOT ", "-").Replace("OR ", "");
+            var tmpQry = Regex.Replace(Regex.Replace(Regex.Replace(query.ToUpper(), @"\bAND ", "+"), @"\bNOT ", "-"), @"\bOR ", "");
             var qrybt = tmpQry.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries).ToList();
             foreach (var qrybtitem in qrybt)
             {
@@ -844,7 +850,7 @@ namespace VELTARIX.OPEN.SearchServices.Repository
             }
             catch (SolrNetException soe)
             {
-                throw new Exception("Solr search server exception: " + soe.InnerException.Message + " - either the network connection is down (404) or the search query contains invalid characters (400)" );
+                throw new Exception("Solr search server exception: " + (soe.InnerException ?? soe).Message + " - either the network connection is down (404) or the search query contains invalid characters (400)" );
             }catch (Exception ex)
             {
                 throw new Exception("Solr search server exception: " + ex.Message);

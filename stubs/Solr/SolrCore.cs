@@ -179,7 +179,12 @@ namespace Solr
 
         private Query Parse(string text, string[] fields)
         {
-            return new MultiFieldQueryParser(SolrSchema.Version, fields ?? new[] { _schema.UniqueKey }, _schema.Analyzer).Parse(text);
+            var query = new MultiFieldQueryParser(SolrSchema.Version, fields ?? new[] { _schema.UniqueKey }, _schema.Analyzer).Parse(text);
+            if (query is BooleanQuery boolean && boolean.Clauses.Count > 0 && boolean.Clauses.All(c => c.Occur == Occur.MUST_NOT))
+            {
+                boolean.Add(new MatchAllDocsQuery(), Occur.MUST);
+            }
+            return query;
         }
 
         private static Filter ToFilter(IEnumerable<Query> queries)
