@@ -16,8 +16,7 @@ namespace VELTARIX.OPEN.SearchServices.Mapper
             CallResultDto<CatalogueSearchResultDto> target = new CallResultDto<CatalogueSearchResultDto>();
             // A null ServiceResult still produces an empty DTO, because the single-item Convert
             // returns a blank object for null.
-            CatalogueSearchResultDto tmp = Convert(source.ServiceResult);
-            target.ServiceResult = tmp;
+            target.ServiceResult = Convert(source.ServiceResult);
             target.AddExceptions(source.ServiceExceptions);
             target.AddValidationResults(source.ValidationResults);
             return target;
@@ -31,8 +30,7 @@ namespace VELTARIX.OPEN.SearchServices.Mapper
             // existing.
             foreach (CatalogueSearchResult catalogueSearchResult in source.ServiceResult)
             {
-                CatalogueSearchResultDto tmp = Convert(catalogueSearchResult);
-                target.ServiceResult.Add(tmp);
+                target.ServiceResult.Add(Convert(catalogueSearchResult));
             }
             target.NumberOfSearchResults = source.NumberOfSearchResults;
             // Facets are handed over as the same object, not rebuilt per DTO.
@@ -48,8 +46,7 @@ namespace VELTARIX.OPEN.SearchServices.Mapper
             List<CatalogueSearchResultDto> target = new List<CatalogueSearchResultDto>();
             foreach (CatalogueSearchResult catalogueSearchResult in source)
             {
-                CatalogueSearchResultDto tmp = Convert(catalogueSearchResult);
-                target.Add(tmp);
+                target.Add(Convert(catalogueSearchResult));
             }
             return target;
         }

@@ -17,8 +17,7 @@ namespace VELTARIX.OPEN.SearchServices.Mapper
         public static CallResultDto<CatalogueToBeIndexed> Convert(CallResultDto<CatalogueToBeIndexedDto> source)
         {
             CallResultDto<CatalogueToBeIndexed> result = new CallResultDto<CatalogueToBeIndexed>();
-            CatalogueToBeIndexed destination = Convert(source.ServiceResult);
-            result.ServiceResult = destination;
+            result.ServiceResult = Convert(source.ServiceResult);
             result.AddExceptions(source.ServiceExceptions);
             result.AddValidationResults(source.ValidationResults);
             return result;
@@ -29,8 +28,7 @@ namespace VELTARIX.OPEN.SearchServices.Mapper
             List<CatalogueToBeIndexed> catalogueToBeIndexed = new List<CatalogueToBeIndexed>();
             foreach (CatalogueToBeIndexedDto catalogueToBeIndexedDto in source)
             {
-                CatalogueToBeIndexed destination = Convert(catalogueToBeIndexedDto);
-                catalogueToBeIndexed.Add(destination);
+                catalogueToBeIndexed.Add(Convert(catalogueToBeIndexedDto));
             }
 
             return catalogueToBeIndexed;

@@ -881,8 +881,7 @@ namespace VELTARIX.OPEN.SearchServices.Repository
                 {
                     foreach (var value in snippet.Value)
                     {
-                        var key = snippet.Key;
-                        ((CatalogueSearchResult)solrDocument).Highlights.Add(key + ": " + value);
+                        ((CatalogueSearchResult)solrDocument).Highlights.Add(snippet.Key + ": " + value);
                         if (snippet.Key == "Locations") break; //only want one location
                     }
                 }
