@@ -16,7 +16,7 @@ namespace VELTARIX.OPEN.SearchServices.Repository
             // Only public properties are scanned. Inherited attributes count because
             // GetCustomAttributes is called with inherit set to true.
             var properties = type.GetProperties().ToList();
-            var propertiesWithProperty = properties.Select(propertyInfo => new
+            var propertiesWithAttributes = properties.Select(propertyInfo => new
             {
                 propertyInfo,
                 attributes = propertyInfo.GetCustomAttributes(attributeType, true).ToList()
@@ -24,13 +24,13 @@ namespace VELTARIX.OPEN.SearchServices.Repository
 
             // Yields one entry per attribute, so a property carrying several attributes appears
             // once for each.
-            return propertiesWithProperty.SelectMany(i => i.attributes, (i, attribute) => attribute);
+            return propertiesWithAttributes.SelectMany(i => i.attributes, (i, attribute) => attribute);
         }
 
         public static IEnumerable<string> GetPropertyNamesOfClassHavingAttribute(Type type, Type attributeType)
         {
             var properties = type.GetProperties().ToList();
-            var propertiesWithProperty = properties.Select(propertyInfo => new
+            var propertiesWithAttributes = properties.Select(propertyInfo => new
             {
                 propertyInfo,
                 attributes = propertyInfo.GetCustomAttributes(attributeType, true).ToList()
@@ -38,7 +38,7 @@ namespace VELTARIX.OPEN.SearchServices.Repository
 
             // Names are repeated per matching attribute, keeping this sequence the same length and
             // order as the attribute sequence above.
-            return propertiesWithProperty.SelectMany(i => i.attributes, (i, attribute) => i.propertyInfo.Name);
+            return propertiesWithAttributes.SelectMany(i => i.attributes, (i, attribute) => i.propertyInfo.Name);
         }
     }
 }

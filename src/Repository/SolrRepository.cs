@@ -626,25 +626,25 @@ namespace VELTARIX.OPEN.SearchServices.Repository
         private string GetSearchTermsWithoutMinus(string query)
         {
             var tmpQry = Regex.Replace(Regex.Replace(Regex.Replace(query.ToUpper(), @"\bAND ", "+"), @"\bNOT ", "-"), @"\bOR ", "");
-            var qrybt = tmpQry.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            var queryTerms = tmpQry.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
-            return string.Join(" ", qrybt.Where(s => !s.Contains("-")).ToList());
+            return string.Join(" ", queryTerms.Where(s => !s.Contains("-")).ToList());
         }
 
         private string GetSearchTermsWithAnd(string query)
         {
             var newqry = new List<string>();
             var tmpQry = Regex.Replace(Regex.Replace(Regex.Replace(query.ToUpper(), @"\bAND ", "+"), @"\bNOT ", "-"), @"\bOR ", "");
-            var qrybt = tmpQry.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            foreach (var qrybtitem in qrybt)
+            var queryTerms = tmpQry.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            foreach (var queryTerm in queryTerms)
             {
-                if (!qrybtitem.StartsWith("+") && !qrybtitem.StartsWith("-"))
+                if (!queryTerm.StartsWith("+") && !queryTerm.StartsWith("-"))
                 {
-                    newqry.Add("+" + qrybtitem);
+                    newqry.Add("+" + queryTerm);
                 }
-                else if (qrybtitem.StartsWith("+"))
+                else if (queryTerm.StartsWith("+"))
                 {
-                    newqry.Add(qrybtitem);
+                    newqry.Add(queryTerm);
                 }
             }
 
