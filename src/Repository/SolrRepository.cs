@@ -333,7 +333,7 @@ namespace VELTARIX.OPEN.SearchServices.Repository
 
                 var url = String.Format("{0}/admin/cores?action=RELOAD&core={1}", solrUrl, coreName);
 
-                var request = (HttpWebRequest)WebRequest.Create(url);
+                var request = WebRequest.Create(url);
                 request.Method = "POST";
 
                 using var response = (HttpWebResponse)request.GetResponse();
@@ -364,7 +364,7 @@ namespace VELTARIX.OPEN.SearchServices.Repository
             {
                 var url =string.Format("{0}/replication?command=fetchindex&masterUrl={1}/replication", _solrSearchCoreUrl, _solrIndexCoreUrl);
 
-                var request = (HttpWebRequest)WebRequest.Create(url);
+                var request = WebRequest.Create(url);
                 request.Method = "POST";
 
                 using var response = (HttpWebResponse)request.GetResponse();
@@ -913,7 +913,7 @@ namespace VELTARIX.OPEN.SearchServices.Repository
                     {
                         facetDto.HeaderName = facetPropertiesAttribute.FilterField.ToString();
                         facetDto.CountVisible = 5;
-                        if (fullListFacets.Exists(x => x == facetDto.HeaderName.ToString()))
+                        if (fullListFacets.Exists(x => x == facetDto.HeaderName))
                         {
                             facetDto.CountVisible = facetField.Value.Count;
                         }
@@ -929,7 +929,7 @@ namespace VELTARIX.OPEN.SearchServices.Repository
 
                         foreach (var pair in dictionary)
                         {
-                            if (!fullListFacets.Exists(x => x == facetDto.HeaderName.ToString()))
+                            if (!fullListFacets.Exists(x => x == facetDto.HeaderName))
                             {
                                 num++;
                                 if (num > 5) break;
